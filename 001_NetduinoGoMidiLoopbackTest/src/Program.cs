@@ -1,6 +1,6 @@
 using System.Threading;
 using Microsoft.SPOT;
-using NetduinoGo.Modules.DraraTro;
+using Netduino.Modules.DraraTro;
 
 namespace NetduinoGo.MidiLoopbackTest
 {
@@ -11,7 +11,7 @@ namespace NetduinoGo.MidiLoopbackTest
 		private static MidiModule _midi;
 		private static byte _note = 0x45;
 		private static byte _velocity = 0x7F;
-		private static MidiChannel _channel = MidiChannel.Channel_1;
+		private static MidiChannel _channel = MidiChannel.Channel01;
 		private static Button _button;
 		#endregion
 

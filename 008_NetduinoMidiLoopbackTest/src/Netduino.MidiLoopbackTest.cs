@@ -12,7 +12,7 @@ namespace Netduino.MidiLoopbackTest
     private static InterruptPort _button1;
     private static byte _note = 69;
     private static byte _velocity = 127;
-    private static MidiChannel _channel = MidiChannel.Channel1;
+    private static MidiChannel _channel = MidiChannel.Channel01;
 
     public static void Main()
     {
