@@ -15,7 +15,7 @@ namespace Tests
         readonly Process _process;
         readonly StringBuilder _output = new StringBuilder();
 
-        public RunningProgram(string assemblyName, bool loopback = false)
+        public RunningProgram(string assemblyName, bool loopback = false, string ready = null)
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, assemblyName + ".dll"))
             {
@@ -28,7 +28,10 @@ namespace Tests
             _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
             _process.BeginOutputReadLine();
             // A Netduino program prints nothing once its devices are set up: give it the time.
-            Thread.Sleep(500);
+            if (ready == null)
+                Thread.Sleep(500);
+            else
+                WaitFor(ready);
         }
 
         public void Type(string line)

@@ -19,7 +19,7 @@ namespace Gadgeteer.MidiPerformanceTest
         private MidiModule midi = new MidiModule(11);
         private byte _note = 0x45;
         private byte _velocity = 0x7F;
-        private MidiChannel _channel = MidiChannel.Channel1;
+        private MidiChannel _channel = MidiChannel.Channel01;
         private const int _iterations = 100;
         private int _numCorrect = 0;
         private int _numErrors = 0;

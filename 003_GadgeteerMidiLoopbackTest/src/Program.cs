@@ -28,7 +28,7 @@ namespace GadgeteerMidiLoopbackTest
 
         byte _note = 0x21;
         byte _velocity = 0x7f;
-        MidiChannel _channel = MidiChannel.One;
+        MidiChannel _channel = MidiChannel.Channel01;
 
         void ProgramStarted()
         {

@@ -15,6 +15,7 @@ using GHI.IO.Storage;
 using Gadgeteer.Modules.GHIElectronics;
 using Button = Gadgeteer.Modules.GHIElectronics.Button;
 using Gadgeteer.Modules.DraraTro;
+using DraraTro.MidiUtilities;
 using GHI.Pins;
 using Microsoft.SPOT.Hardware;
 
@@ -22,7 +23,7 @@ namespace GadgeteerMidiTest
 {
     public class Program : Gadgeteer.Program
     {
-        const Gadgeteer.Modules.DraraTro.MidiChannel Channel = Gadgeteer.Modules.DraraTro.MidiChannel.Channel0;
+        const Gadgeteer.Modules.DraraTro.MidiChannel Channel = Gadgeteer.Modules.DraraTro.MidiChannel.Channel01;
 
         Button leftButton;
         Button rightButton;
@@ -91,6 +92,8 @@ namespace GadgeteerMidiTest
 
             // setup the MIDI sequence to play
             this.SetupSequence();
+
+            this.TestNoteConversionUtility();
         }
 
         private void SetupSequence()

@@ -20,6 +20,7 @@ namespace NesGamepadTest
         {
             Debug.Print("Program Started");
             EventTest();
+            PollingTest();
         }
         
         void EventTest()

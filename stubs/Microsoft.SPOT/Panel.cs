@@ -29,31 +29,35 @@ namespace StandIn
         {
             string line;
             while ((line = Console.In.ReadLine()) != null)
+                Type(line);
+        }
+
+        /// <summary>Handles one line as if it were typed.</summary>
+        public static void Type(string line)
+        {
+            string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return;
+
+            Func<string[], bool>[] handlers;
+            lock (_handlers)
+                handlers = _handlers.ToArray();
+
+            bool handled = false;
+            foreach (Func<string[], bool> handler in handlers)
             {
-                string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0)
-                    continue;
-
-                Func<string[], bool>[] handlers;
-                lock (_handlers)
-                    handlers = _handlers.ToArray();
-
-                bool handled = false;
-                foreach (Func<string[], bool> handler in handlers)
+                try
                 {
-                    try
-                    {
-                        handled = handler(words);
-                    }
-                    catch (FormatException)
-                    {
-                    }
-                    if (handled)
-                        break;
+                    handled = handler(words);
                 }
-                if (!handled)
-                    Console.WriteLine("Unknown line: " + line);
+                catch (FormatException)
+                {
+                }
+                if (handled)
+                    break;
             }
+            if (!handled)
+                Console.WriteLine("Unknown line: " + line);
         }
     }
 }
