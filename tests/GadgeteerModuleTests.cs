@@ -31,7 +31,7 @@ namespace Tests
         }
     }
 
-    [Collection("Spider board")]
+    [Collection("Stand-in devices")]
     public class GadgeteerModuleTests
     {
         public GadgeteerModuleTests()
