@@ -23,7 +23,7 @@ namespace Tests
                 string output = program.WaitFor("D2 low, ANALOG_0 512");
                 Assert.Contains("shield base: CreateOutputPort D13 0 -> OK", output);
                 Assert.Contains("shield base: CreatePWM 1003 20000 1500 1000000 0 -> OK", output);
-                Assert.Contains("shield base: WriteOutputPort D13 1 -> OK", program.WaitFor("WriteOutputPort D13 1"));
+                Assert.Contains("shield base: WriteOutputPort D13 1 -> OK", output);
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Netduino Go bus: the eight Go sockets, the modules bound to them and the bus
 // manager with which a shield base registers. A module bound to a socket is a shield base board
 // (ShieldBaseBoard), answering on the socket's serial port: COM1 for sockets 1-4, COM2 for 5-8.
+using System.Threading;
 using Microsoft.SPOT.Hardware;
 
 namespace GoBus
@@ -44,12 +45,9 @@ namespace GoBus
 
         protected bool BindSocket(GoSocket socket)
         {
-            lock (socket)
-            {
-                if (socket.Bound)
-                    return false;
-                socket.Bound = true;
-            }
+            if (socket.Bound)
+                return false;
+            socket.Bound = true;
             _socket = socket;
             new ShieldBaseBoard(socket);
             return true;
@@ -67,13 +65,7 @@ namespace GoBus
 
         internal static bool RegisterShieldBase(object shieldBase)
         {
-            lock (typeof(GoBusManager))
-            {
-                if (_shieldBase != null)
-                    return false;
-                _shieldBase = shieldBase;
-                return true;
-            }
+            return Interlocked.CompareExchange(ref _shieldBase, shieldBase, null) == null;
         }
 
         internal static void DeregisterShieldBase()

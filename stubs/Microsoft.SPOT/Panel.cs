@@ -50,7 +50,7 @@ namespace StandIn
                 {
                     handled = handler(words);
                 }
-                catch (FormatException)
+                catch (Exception e) when (e is FormatException || e is OverflowException)
                 {
                 }
                 if (handled)
