@@ -1,7 +1,7 @@
 // Stand-in for the two NES pads on a socket, wired as the NES gamepad module wires them: pin 6 latch,
 // pin 9 clock, pin 7 pad A data, pin 8 pad B data; a held button reads low. While the latch is high
-// each pad loads its buttons, A first, then B, Select, Start, Up, Down, Left, Right, and each rising
-// clock edge shifts out the next. A typed "pad S A|B [BUTTON..]" sets what a pad on socket S holds now.
+// each pad loads its buttons, and keeps what it loaded once the latch falls: A first, then B, Select,
+// Start, Up, Down, Left, Right, each rising clock edge shifting out the next. A typed "pad S A|B [BUTTON..]" sets what a pad on socket S holds now.
 using System;
 using StandIn;
 
@@ -13,6 +13,7 @@ namespace Gadgeteer
 
         readonly int _socketNumber;
         readonly bool[][] _held = { new bool[8], new bool[8] };
+        bool[][] _loaded = { new bool[8], new bool[8] };
         bool _latch;
         bool _clock;
         int _position;
@@ -30,8 +31,8 @@ namespace Gadgeteer
                 if (pin == Socket.Pin.Six)
                 {
                     _latch = level;
-                    if (level)
-                        _position = 0;
+                    _loaded = new[] { _held[0], _held[1] };
+                    _position = 0;
                 }
                 else if (pin == Socket.Pin.Nine)
                 {
@@ -48,7 +49,7 @@ namespace Gadgeteer
             if (pad < 0)
                 return null;
             lock (_held)
-                return !(_position < Order.Length && _held[pad][_position]);
+                return !(_position < Order.Length && (_latch ? _held : _loaded)[pad][_position]);
         }
 
         bool OnPanelLine(string[] words)
