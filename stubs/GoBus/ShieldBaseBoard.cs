@@ -63,10 +63,14 @@ namespace GoBus
                 {
                     string command = text.Substring(0, end);
                     text = text.Substring(end + 2);
-                    string reply = command.Length == 0 ? "" : Answer(command);
+                    string reply = "";
                     if (command.Length > 0)
+                    {
+                        reply = Answer(command);
                         Console.WriteLine("shield base: " + command + " -> " + reply);
-                    SerialLines.Arrive(_socket.SerialPortName, Encoding.UTF8.GetBytes((command.Length == 0 ? "" : reply + "\r\n") + ">\r\n"));
+                        reply += "\r\n";
+                    }
+                    SerialLines.Arrive(_socket.SerialPortName, Encoding.UTF8.GetBytes(reply + ">\r\n"));
                 }
                 _line.Clear().Append(text);
             }
