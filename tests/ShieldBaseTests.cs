@@ -56,8 +56,6 @@ namespace Tests
             tristate.Active = true;
             Assert.True(tristate.Active);
             Assert.True(tristate.Read());
-
-            Assert.Throws<Exception>(() => new OutputPort(Board.Pins.GPIO_PIN_SOCKET3, false));
         }
 
         [Fact]

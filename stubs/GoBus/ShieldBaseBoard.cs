@@ -155,9 +155,13 @@ namespace GoBus
             }
         }
 
+        static readonly string[] NamedPins = { "SOCKET3", "SOCKET6", "SOCKET7", "SOCKET8", "SOCKET9", "RESET", "POWERHEADERS" };
+
         static string PinName(string name)
         {
             int number;
+            if (Array.IndexOf(NamedPins, name) >= 0)
+                return name;
             if (name.Length < 2 || !int.TryParse(name.Substring(1), out number) || number < 0 || number > (name[0] == 'D' ? 13 : name[0] == 'A' ? 5 : -1))
                 throw new FormatException("unknown pin " + name);
             return name;

@@ -1,7 +1,8 @@
 // Stand-in for the .NET Micro Framework's System.IO.Ports: a serial port whose written bytes go to
 // the stand-in device attached to its name, or else are printed as "PORT TX .." (and, with
 // LOOPBACK=1, arrive back on the same port, as through a TX-RX jumper). A typed "rx PORT HEX.."
-// arrives as received bytes. DataReceived is raised on the port's own thread, one event at a time.
+// arrives as received bytes. DataReceived is raised on the port's own thread, one event at a time,
+// and raised again while bytes wait after a handler that read some.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -107,9 +108,14 @@ namespace System.IO.Ports
             while (true)
             {
                 _arrived.WaitOne();
-                SerialDataReceivedEventHandler handler = DataReceived;
-                if (handler != null && BytesToRead > 0)
+                SerialDataReceivedEventHandler handler;
+                int waiting;
+                while ((handler = DataReceived) != null && (waiting = BytesToRead) > 0)
+                {
                     handler(this, new SerialDataReceivedEventArgs { EventType = SerialData.Chars });
+                    if (BytesToRead >= waiting)
+                        break;
+                }
             }
         }
 
