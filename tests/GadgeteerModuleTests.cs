@@ -47,13 +47,19 @@ namespace Tests
         }
 
         [Fact]
-        public void SequencerStepsForwardSkippingRestsAndWrapsAround()
+        public void SequencerPlaysFromStepZeroOnceStartedSkippingRestsAndWrapsAround()
         {
             var sent = new List<string>();
             SerialLines.Attach("COM2", bytes => { lock (sent) sent.Add(BitConverter.ToString(bytes)); });
             var sequencer = new StepSequencer(new MidiModule(11), 3, TimeSpan.FromMilliseconds(30));
             sequencer[0] = new SequencerStep(MidiChannel.Channel01, 60, 100);
             sequencer[2] = new SequencerStep(MidiChannel.Channel02, 62, 90);
+            // A new step duration, even zero, starts nothing.
+            sequencer.StepDuration = TimeSpan.Zero;
+            sequencer.StepDuration = TimeSpan.FromMilliseconds(30);
+            Thread.Sleep(100);
+            lock (sent)
+                Assert.Empty(sent);
 
             sequencer.Start();
             SpiderBoard.Until(() => { lock (sent) return sent.Count >= 5; });
@@ -62,9 +68,17 @@ namespace Tests
 
             lock (sent)
             {
-                Assert.Equal(new[] { "91-3E-5A", "81-3E-00", "90-3C-64", "80-3C-00", "91-3E-5A" }, sent.GetRange(0, 5));
+                Assert.Equal(new[] { "90-3C-64", "80-3C-00", "91-3E-5A", "81-3E-00", "90-3C-64" }, sent.GetRange(0, 5));
                 Assert.StartsWith("8", sent[sent.Count - 1]);
+                sent.Clear();
             }
+
+            sequencer.Reset();
+            sequencer.Start();
+            SpiderBoard.Until(() => { lock (sent) return sent.Exists(bytes => bytes.StartsWith("9")); });
+            sequencer.Stop();
+            lock (sent)
+                Assert.Equal("90-3C-64", sent.Find(bytes => bytes.StartsWith("9")));
         }
 
         [Fact]

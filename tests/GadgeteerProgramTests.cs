@@ -56,8 +56,8 @@ namespace Tests
                 program.Type("press 4");
                 Thread.Sleep(600);
                 string[] sent = Sent(program.Output);
-                // Steps 1, 2 and 3: Bb4, C5, G4, each silenced before the next.
-                Assert.Equal(new[] { "COM2 TX 90 46 64", "COM2 TX 80 46 00", "COM2 TX 90 48 64", "COM2 TX 80 48 00", "COM2 TX 90 43 64" }, sent.Take(5));
+                // Steps 0, 1 and 2: C5, Bb4, C5, each silenced before the next.
+                Assert.Equal(new[] { "COM2 TX 90 48 64", "COM2 TX 80 48 00", "COM2 TX 90 46 64", "COM2 TX 80 46 00", "COM2 TX 90 48 64" }, sent.Take(5));
                 Assert.StartsWith("COM2 TX 80", sent.Last());
                 Assert.Equal(sent.Length, Sent(program.WaitFor("never", 1)).Length);
             }

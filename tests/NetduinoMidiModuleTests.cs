@@ -95,21 +95,38 @@ namespace Tests
         }
 
         [Fact]
+        public void OneByteMessagesRunningStatusAndRealTimeBytesInsideAMessageAreParsed()
+        {
+            MidiModule midi = Open("RUNNING");
+            midi.EnableReceiver();
+            SerialLines.Arrive("RUNNING", new byte[] { 0xC1, 0x05, 0x06, 0x90, 0x3C, 0xF8, 0x64, 0x3E, 0x64 });
+            var parsed = new List<string>();
+            for (int i = 0; i < 5; i++)
+            {
+                MidiMessage message = Next();
+                parsed.Add(message.ID + " " + message.Channel + " " + message.DataByteCount + " " + message.DataByte1 + " " + message.DataByte2);
+            }
+            Assert.Equal(new[] {
+                "ChannelProgramChange Channel02 1 5 0", "ChannelProgramChange Channel02 1 6 0", "248 Channel09 0 0 0",
+                "ChannelNoteOn Channel01 2 60 100", "ChannelNoteOn Channel01 2 62 100" }, parsed);
+        }
+
+        [Fact]
         public void ActiveSensingIsAnsweredDispatchedOrDiscardedAsTheModeSays()
         {
             MidiModule midi = Open("SENSE");
             midi.EnableReceiver();
-            SerialLines.Arrive("SENSE", new byte[] { 0xFE, 0x00 });
+            SerialLines.Arrive("SENSE", new byte[] { 0xFE });
             SerialLines.Arrive("SENSE", new byte[] { 0x90, 0x3C, 0x64 });
             Assert.Equal(MidiMessageId.ChannelNoteOn, Next().ID);
             Assert.Equal(new[] { "FE" }, Written);
 
             midi.ActiveSenseMode = MidiActiveSenseMode.DispatchMessageEvent;
-            SerialLines.Arrive("SENSE", new byte[] { 0xFE, 0x00 });
+            SerialLines.Arrive("SENSE", new byte[] { 0xFE });
             Assert.Equal(MidiMessageId.RealTimeActiveSensing, Next().ID);
 
             midi.ActiveSenseMode = MidiActiveSenseMode.Discard;
-            SerialLines.Arrive("SENSE", new byte[] { 0xFE, 0x00, 0x90, 0x3C, 0x64 });
+            SerialLines.Arrive("SENSE", new byte[] { 0xFE, 0x90, 0x3C, 0x64 });
             Assert.Equal(MidiMessageId.ChannelNoteOn, Next().ID);
             Assert.Single(Written);
         }

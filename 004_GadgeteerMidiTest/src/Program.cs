@@ -180,7 +180,7 @@ namespace GadgeteerMidiTest
 
         void OnRightButtonReleased(Button sender, Button.ButtonState state)
         {
-            _currentProgramNumber = (_currentProgramNumber + 1) % 127;
+            _currentProgramNumber = (_currentProgramNumber + 1) % 128;
            
             midi.SendProgramChange(Channel, (byte)_currentProgramNumber);
         }

@@ -13,6 +13,7 @@ namespace GadgeteerMidiTest
 		SequencerStep[] _steps;
 		SequencerStep _lastStep = null;
 		int _currentStep;
+		bool _stepPlayedSinceReset = false;
 		SequencerRepeatBehavior _repeatBehavior;
 		SequencerDirection _direction;
 		int _iterations;
@@ -77,6 +78,7 @@ namespace GadgeteerMidiTest
 			_timer.Stop();
 			this.SilenceLastNote();
 			this.CurrentStep = 0;
+			_stepPlayedSinceReset = false;
 		}
 
 		public TimeSpan StepDuration
@@ -89,7 +91,10 @@ namespace GadgeteerMidiTest
 			{
 				_stepDuration = value;
 				_timer.Interval = _stepDuration;
-				_timer.Restart();
+				if (_timer.IsRunning && (_stepDuration != TimeSpan.Zero))
+					_timer.Restart();
+				else
+					_timer.Stop();
 			}
 		}
 
@@ -149,6 +154,9 @@ namespace GadgeteerMidiTest
 			switch (Direction)
 			{
 				case SequencerDirection.Forward:
+					// the first tick after construction or Reset plays the current step
+					if (!_stepPlayedSinceReset)
+						break;
 					if (this.CurrentStep + 1 >= _steps.Length)
 						this.CurrentStep = 0;
 					else
@@ -167,6 +175,7 @@ namespace GadgeteerMidiTest
 			}
 
 			PlayCurrentNote();
+			_stepPlayedSinceReset = true;
 		}
 	}
 

@@ -4,7 +4,7 @@ using System.IO.Ports;
 
 namespace Netduino.Modules.DraraTro
 {
-	public class MidiModule
+	public class MidiModule : IDisposable
 	{
 		private enum ParseState
 		{
@@ -31,6 +31,11 @@ namespace Netduino.Modules.DraraTro
 			AutoFlushSerialOutput = false;
 			
 			_serial.Open();
+		}
+		
+		public void Dispose()
+		{
+			_serial.Close();
 		}
 		
 		protected bool IsStatusByte(byte b)
@@ -205,7 +210,34 @@ namespace Netduino.Modules.DraraTro
 				
 			while (bytePosition < byteCount)
 			{
-				if (IsStatusByte(_buffer[bytePosition]))
+				if (_buffer[bytePosition] >= 0xF8)
+				{
+					// real time message: it has no data bytes and may come between a status byte and its data bytes
+					
+					MidiMessage realTimeMessage = new MidiMessage();
+					realTimeMessage.Channel = MidiChannelFromRawStatus(_buffer[bytePosition]);
+					realTimeMessage.ID = MidiMessageIdFromRawStatus(_buffer[bytePosition]);
+					
+					bytePosition++;
+					
+					if (realTimeMessage.ID == MidiMessageId.RealTimeActiveSensing)
+					{
+						switch (ActiveSenseMode)
+						{
+						case MidiActiveSenseMode.AutomaticallyRespond:
+							SendChannelMessage(realTimeMessage.Channel, MidiMessageId.RealTimeActiveSensing);
+							break;
+						case MidiActiveSenseMode.DispatchMessageEvent:
+							DispatchMessage(realTimeMessage);	
+							break;
+						case MidiActiveSenseMode.Discard:
+							break;
+						}
+					}
+					else
+						DispatchMessage(realTimeMessage);
+				}
+				else if (IsStatusByte(_buffer[bytePosition]))
 				{
 					// new message
 					
@@ -220,7 +252,7 @@ namespace Netduino.Modules.DraraTro
 				}
 				else
 				{
-					// data byte or real time message
+					// data byte
 					
 					if (_currentMessage == null)
 					{
@@ -231,34 +263,19 @@ namespace Netduino.Modules.DraraTro
 					switch (_currentParseState)
 					{
 					case ParseState.FirstByte:
-						// first byte or active sense message
-						if (_currentMessage.ID == MidiMessageId.RealTimeActiveSensing)
-						{
-							_currentMessage.DataByteCount = 0;
-							
-							_currentParseState = ParseState.SecondByteOrNextMessage;
+						// first data byte
+						_currentMessage.DataByte1 = _buffer[bytePosition++];
+						_currentMessage.DataByteCount = 1;
+					
+						_currentParseState = ParseState.SecondByteOrNextMessage;
 						
-							switch (ActiveSenseMode)
-							{
-							case MidiActiveSenseMode.AutomaticallyRespond:
-								SendChannelMessage(_currentMessage.Channel, MidiMessageId.RealTimeActiveSensing);
-								break;
-							case MidiActiveSenseMode.DispatchMessageEvent:
-								DispatchMessage(_currentMessage);	
-								break;
-							case MidiActiveSenseMode.Discard:
-								break;
-							}
-							
-							_currentMessage = null;
-						}
-						else
+						// program change and channel pressure carry this one data byte only
+						if ((_currentMessage.ID == MidiMessageId.ChannelProgramChange) || (_currentMessage.ID == MidiMessageId.ChannelPressure))
 						{
-							// first data byte
-							_currentMessage.DataByte1 = _buffer[bytePosition++];
-							_currentMessage.DataByteCount = 1;
-						
-							_currentParseState = ParseState.SecondByteOrNextMessage;
+							DispatchMessage(_currentMessage);
+							
+							_currentMessage = new MidiMessage() { Channel = _currentMessage.Channel, ID = _currentMessage.ID };
+							_currentParseState = ParseState.FirstByte;
 						}
 						break;
 					case ParseState.SecondByteOrNextMessage:
@@ -269,7 +286,9 @@ namespace Netduino.Modules.DraraTro
 					
 						DispatchMessage(_currentMessage);
 						
-						_currentMessage = null;
+						// running status: after a channel message, more data bytes make another message of its kind
+						_currentMessage = (_currentMessage.ID <= MidiMessageId.ChannelPitchWheel) ? new MidiMessage() { Channel = _currentMessage.Channel, ID = _currentMessage.ID } : null;
+						_currentParseState = ParseState.FirstByte;
 					
 						break;
 					default:

@@ -54,7 +54,8 @@ namespace NetduinoGo
         /// Order matters here. The socket is bound and its resources read before the serial port is
         /// chosen, registration happens before the port opens, and the DataReceived handler is
         /// attached before GetPrompt so that its waits can be released. Throws ArgumentException if
-        /// the socket cannot be bound, and a plain Exception if registration returns false.
+        /// the socket cannot be bound, and a plain Exception if registration returns false or no
+        /// prompt comes.
         /// </summary>
         public ShieldBase(GoSocket socket)
         {
@@ -114,6 +115,11 @@ namespace NetduinoGo
                     }
                 }
             }
+
+            // No prompt after the last try: the port and the registration are given back.
+            _serialPort.Close();
+            DeregisterSelf();
+            throw new Exception("The shield base did not answer.");
         }
 
         /// <summary>

@@ -48,6 +48,12 @@ namespace DraraTro.MidiUtilities
                                             " and " + MidiUtility.MaximumOctave + ".", "octave");
             };
 
+            if (((octave + 1) * 12) + (byte)note > MidiUtility.MaximumNoteNumber)
+            {
+                throw new ArgumentException("Note must be between " + MidiUtility.MinimumNoteNumber +
+                                            " and " + MidiUtility.MaximumNoteNumber + ".", "note");
+            }
+
             // The MIDI note number is calculated by multiplying the number of notes per octave times 
             // the number of octaves, then adding the resulting value to the note's position within 
             // the current octave.

@@ -62,6 +62,11 @@ namespace Gadgeteer
 
         public TimeSpan Interval { get; set; }
 
+        public bool IsRunning
+        {
+            get { return _running; }
+        }
+
         public void Start()
         {
             lock (_started)

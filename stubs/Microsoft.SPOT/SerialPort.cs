@@ -51,6 +51,13 @@ namespace System.IO.Ports
             new Thread(RaiseDataReceived) { IsBackground = true }.Start();
         }
 
+        public void Close()
+        {
+            lock (_opened)
+                if (Opened(_portName) == this)
+                    _opened.Remove(_portName);
+        }
+
         public int BytesToRead
         {
             get { lock (_received) return _received.Count; }
