@@ -91,10 +91,11 @@ namespace GadgeteerMidiTest
 			{
 				_stepDuration = value;
 				_timer.Interval = _stepDuration;
-				if (_timer.IsRunning && (_stepDuration != TimeSpan.Zero))
-					_timer.Restart();
-				else
+				if (_timer.IsRunning)
+				{
 					_timer.Stop();
+					this.Start();
+				}
 			}
 		}
 
