@@ -40,12 +40,12 @@ namespace Netduino.Modules.DraraTro
 		
 		protected bool IsStatusByte(byte b)
 		{
-			return ((b & (MaxBufferSize)) != 0);
+			return ((b & 0x80) != 0);
 		}
 		
 		protected bool IsDataByte(byte b)
 		{
-			return ((b & (MaxBufferSize)) == 0); 
+			return ((b & 0x80) == 0); 
 		}
 		
 		public MidiActiveSenseMode ActiveSenseMode { get; set; }
@@ -64,7 +64,7 @@ namespace Netduino.Modules.DraraTro
 		
 		protected MidiMessageId MidiMessageIdFromRawStatus(byte status)
 		{
-			if (status >= MaxBufferSize)
+			if (status >= 0x80)
 			{
 				if (!((status == 0xF4) ||
 					(status == 0xF5) ||
@@ -181,9 +181,7 @@ namespace Netduino.Modules.DraraTro
 		{
 			if (e.EventType == SerialData.Chars)
 			{
-				int bytesRead = 0;
-				
-				bytesRead = _serial.Read(_buffer, 0, _serial.BytesToRead > MaxBufferSize ? MaxBufferSize : _serial.BytesToRead);
+				int bytesRead = _serial.Read(_buffer, 0, _serial.BytesToRead > MaxBufferSize ? MaxBufferSize : _serial.BytesToRead);
 				
 				if (SoftThru)
 				{
