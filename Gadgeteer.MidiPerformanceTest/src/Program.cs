@@ -69,10 +69,10 @@ namespace Gadgeteer.MidiPerformanceTest
                 var elapsed = endingTicks - _startingTicks;
                 Debug.Print("Correct: " + _numCorrect + ", Errors: " + _numErrors);
                 Debug.Print("Ending ticks " + endingTicks);
-                Debug.Print("Ticks per iteration " + ((double)elapsed / 100));
+                Debug.Print("Ticks per iteration " + ((double)elapsed / _iterations));
                 Debug.Print("** Total elapsed ticks " + elapsed);
                 Debug.Print("** Total send ticks " + _totalSendTicks);
-                Debug.Print("% time spent sending " + ((double)_totalSendTicks / (double)elapsed * 100));
+                Debug.Print("% time spent sending " + ((double)_totalSendTicks / elapsed * 100));
             }
         }
     }
