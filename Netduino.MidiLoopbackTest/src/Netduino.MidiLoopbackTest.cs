@@ -43,7 +43,7 @@ namespace Netduino.MidiLoopbackTest
       else Debug.Print("Correct channel received.");
       if (args.Message.DataByte1 != _note) Debug.Print("Incorrect note received: " + args.Message.DataByte1);
       else Debug.Print("Correct note received.");
-      if (args.Message.DataByte2 != (byte)_velocity) Debug.Print("Incorrect velocity received: " + args.Message.DataByte2);
+      if (args.Message.DataByte2 != _velocity) Debug.Print("Incorrect velocity received: " + args.Message.DataByte2);
       else Debug.Print("Correct velocity received.");
     }
   } // Program
