@@ -143,10 +143,7 @@ namespace NetduinoGo
             {
                 MethodInfo registerMethod = busManager.GetMethod("RegisterShieldBase", BindingFlags.NonPublic | BindingFlags.Static);
                 if (registerMethod != null)
-                {
-                    bool result = (bool)registerMethod.Invoke(null, new object[] { this });
-                    return result;
-                }
+                    return (bool)registerMethod.Invoke(null, new object[] { this });
             }
 
             return false;
@@ -161,9 +158,9 @@ namespace NetduinoGo
             Type busManager = Type.GetType("GoBus.GoBusManager, GoBus");
             if (busManager != null)
             {
-                MethodInfo registerMethod = busManager.GetMethod("DeregisterShieldBase", BindingFlags.NonPublic | BindingFlags.Static);
-                if (registerMethod != null)
-                    registerMethod.Invoke(null, new object[] { });
+                MethodInfo deregisterMethod = busManager.GetMethod("DeregisterShieldBase", BindingFlags.NonPublic | BindingFlags.Static);
+                if (deregisterMethod != null)
+                    deregisterMethod.Invoke(null, new object[] { });
             }
         }
 
