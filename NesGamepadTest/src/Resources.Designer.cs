@@ -9,7 +9,7 @@ namespace NesGamepadTest
         {
             get
             {
-                if ((object)manager == null)
+                if (manager == null)
                 {
                     manager = new System.Resources.ResourceManager("NesGamepadTest.Resources", typeof(Resources).Assembly);
                 }
